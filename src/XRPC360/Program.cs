@@ -40,12 +40,13 @@ namespace XRPC360
         private void ConnectXenon()
         {
             // Blocks until the console answers, retrying every five seconds. The presence client
-            // is initialized only once connected and deinitialized after a failed attempt.
+            // is initialized only once connected and deinitialized and replaced after a failed attempt.
             while (!xenonConnected)
             {
                 if (JRPC.Connect(xenon, ref xenon, "default"))
                 {
-                    client.Initialize();
+                    if (!client.IsInitialized)
+                        client.Initialize();
                     xenonConnected = true;
 
                     return; // Stop the loop if successful
@@ -56,6 +57,7 @@ namespace XRPC360
                     if (client.IsInitialized)
                     {
                         client.Deinitialize();
+                        SetupRPC(); // A deinitialized client does not initialize again
                     }
                 }
                 Thread.Sleep(5000);
@@ -104,7 +106,7 @@ namespace XRPC360
         /// </summary>
         private async Task<string> SendDboxRequest(string APIEndpoint)
         {
-            string endpoint = "https://dbox.tools/api/";
+            string endpoint = Environment.GetEnvironmentVariable("DBOX_API") ?? "https://dbox.tools/api/";
 
             using (HttpClient client = new HttpClient())
             {
@@ -175,13 +177,13 @@ namespace XRPC360
 
             if (IsValidXenon())
             {
+                // The lowercased name is the asset key, so uploaded asset names must be lowercase.
+                smallImageKey = xenon.Name.ToLower(); // Sanitize it for future-proofing - in case someone names it a capital
+                smallImageText = xenon.Name;
                 if (xenon.Name == "Winchester")
                 {
                     smallImageText = "How did we get here...";
                 }
-                // The lowercased name is the asset key, so uploaded asset names must be lowercase.
-                smallImageKey = xenon.Name.ToLower(); // Sanitize it for future-proofing - in case someone names it a capital
-                smallImageText = xenon.Name;
             }
 
             // The cover URL is built from bing_id.
