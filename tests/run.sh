@@ -50,7 +50,7 @@ check()
     then
         passed=$(( passed + 1 )) && echo "ok: $1"
     else
-        failed=$(( failed + 1 )) && echo "FAILED: $1"
+        failed=$(( failed + 1 )) && echo "FAILED: $1" && tail -n 5 "$work/app" && values
     fi
 }
 
