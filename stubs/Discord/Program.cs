@@ -62,10 +62,7 @@ class Discord
                         }
                     }
                 }
-                catch (EndOfStreamException)
-                {
-                }
-                catch (IOException)
+                catch (IOException) // the client went, or the end of the stream
                 {
                 }
                 Console.WriteLine("Discord: presence cleared");
