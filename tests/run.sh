@@ -17,6 +17,7 @@ run()
 {
     local name=$1 answer=$2
     shift 2
+    : > "$work/$name" # now, so that no wait reads the last run's output
     setsid "$@" < <(printf %s "$answer") > "$work/$name" 2>&1 &
     pid[$name]=$!
 }
