@@ -64,12 +64,18 @@ values()
     cat "$HOME/.mono/registry/CurrentUser/software/microsoft/windows/currentversion/run/values.xml" 2>/dev/null | tr '\n' ' '
 }
 
+# Waits for the program's second failed attempt to connect, 5 s after its first
+tries_twice()
+{
+    wait_for app "ConnectXenon: Failed to connect to console." && wait_for app "ConnectXenon: Failed to connect to console." $(lines app)
+}
+
 # launch ANSWER: starts the program, answers the prompt if it asks, and stops it after its second
 # attempt to connect, 5 s on, when Mono has written the registry
 launch()
 {
     run app "$1" ./start.sh
-    wait_for app "ConnectXenon: Failed" && wait_for app "ConnectXenon: Failed" $(lines app)
+    tries_twice
     local started=$?
     stop app
     return $started
@@ -99,8 +105,7 @@ check "first launch: no answer stores nothing and the next launch asks again; n 
 console_down_then_up()
 {
     run app "" ./start.sh
-    wait_for app "ConnectXenon: Failed to connect to console." && wait_for app "ConnectXenon: Failed to connect to console." $(lines app) &&
-        run console "" mono bin/XboxConsole.exe Jasper 4D5307E6 && wait_for app "Valid TID: 4D5307E6"
+    tries_twice && run console "" mono bin/XboxConsole.exe Jasper 4D5307E6 && wait_for app "Valid TID: 4D5307E6"
 }
 
 running()
