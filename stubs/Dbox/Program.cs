@@ -12,9 +12,10 @@ class Dbox
     {
         JObject titles = JObject.Parse(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "titles.json")));
         HttpListener listener = new HttpListener();
-        listener.Prefixes.Add(Environment.GetEnvironmentVariable("DBOX_API"));
+        string prefix = Environment.GetEnvironmentVariable("DBOX_API");
+        listener.Prefixes.Add(prefix);
         listener.Start();
-        Console.WriteLine("Dbox: serving " + Environment.GetEnvironmentVariable("DBOX_API"));
+        Console.WriteLine("Dbox: serving " + prefix);
         while (true)
         {
             HttpListenerContext context = listener.GetContext();
