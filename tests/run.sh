@@ -28,10 +28,10 @@ stop()
     wait ${pid[$1]} 2>/dev/null
 }
 
-# wait_for NAME TEXT [LINES]: waits up to 30 s for TEXT in NAME's output past its first LINES lines
+# wait_for NAME TEXT [LINES] [SECONDS]: waits up to SECONDS (30) for TEXT in NAME's output past its first LINES lines
 wait_for()
 {
-    for i in $(seq 150)
+    for i in $(seq $(( ${4:-30} * 5 )))
     do
         tail -n +$(( ${3:-0} + 1 )) "$work/$1" | grep -qF -- "$2" && return 0
         sleep 0.2
@@ -144,9 +144,22 @@ off_until_failed Jasper 12345678
 check "drop: the console back after a failed attempt, a new handshake" wait_for app "Discord: handshake" $from
 check "presence: an unknown title gives details None and no assets" wait_for app 'Discord: presence {"state":"on a Jasper Xbox 360","details":"None","type"'
 
+# The dbox stand-in stopped until the lookup times out, after HttpClient's 100 s
+dbox_times_out()
+{
+    pkill -STOP -s ${pid[app]} -f Dbox.exe
+    wait_for app "SendDboxRequest: Request error: The operation was canceled." $(lines app) 110
+    local result=$?
+    pkill -CONT -s ${pid[app]} -f Dbox.exe
+    [ $result = 0 ] && wait_for app "Valid TID" $(lines app)
+}
+
+check "dbox: a lookup that times out gives no title, and the program runs on" dbox_times_out
+
 # Right-clicks the icon at the top right and clicks Exit, below it to the left, until the program ends
 tray_exit()
 {
+    running || return 1
     for i in $(seq 30)
     do
         running || return 0

@@ -102,7 +102,7 @@ namespace XRPC360
 
         /// <summary>
         /// Returns null on a network error or a non-success status, since EnsureSuccessStatusCode
-        /// throws HttpRequestException for those.
+        /// throws HttpRequestException for those, and on a timeout, which throws TaskCanceledException.
         /// </summary>
         private async Task<string> SendDboxRequest(string APIEndpoint)
         {
@@ -119,7 +119,7 @@ namespace XRPC360
 
                     return await response.Content.ReadAsStringAsync();
                 }
-                catch (HttpRequestException ex)
+                catch (Exception ex) when (ex is HttpRequestException || ex is TaskCanceledException)
                 {
                     Console.WriteLine($"SendDboxRequest: Request error: {ex.Message}");
                     // Return null
@@ -205,6 +205,7 @@ namespace XRPC360
             // the prompt appears only once.
             RegistryKey rk = Registry.CurrentUser.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", false);
             var xrpc360Value = rk.GetValue("XRPC360");
+            rk.Close();
             if (xrpc360Value != null)
             {
                 return true;
@@ -219,6 +220,7 @@ namespace XRPC360
             // Stores the current executable path, so moving the file breaks autostart until the
             // value is rewritten.
             rk.SetValue("XRPC360", Assembly.GetEntryAssembly().Location);
+            rk.Close();
         }
 
         private void SaveNoStartup()
@@ -227,6 +229,7 @@ namespace XRPC360
             RegistryKey rk = Registry.CurrentUser.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", true);
             // The empty value only records the "no" answer.
             rk.SetValue("XRPC360", "");
+            rk.Close();
         }
 
         /// <summary>

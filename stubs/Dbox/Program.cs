@@ -21,17 +21,24 @@ class Dbox
             HttpListenerContext context = listener.GetContext();
             string[] path = context.Request.Url.AbsolutePath.Split('/');
             JToken title = path[path.Length - 2] == "title_ids" ? titles[path[path.Length - 1]] : null;
-            if (title == null)
+            try
             {
-                context.Response.StatusCode = 404;
+                if (title == null)
+                {
+                    context.Response.StatusCode = 404;
+                }
+                else
+                {
+                    byte[] body = Encoding.UTF8.GetBytes(title.ToString());
+                    context.Response.ContentType = "application/json";
+                    context.Response.OutputStream.Write(body, 0, body.Length);
+                }
+                context.Response.Close();
             }
-            else
+            catch (IOException)
             {
-                byte[] body = Encoding.UTF8.GetBytes(title.ToString());
-                context.Response.ContentType = "application/json";
-                context.Response.OutputStream.Write(body, 0, body.Length);
+                // The program gave up waiting and closed the connection
             }
-            context.Response.Close();
         }
     }
 }
