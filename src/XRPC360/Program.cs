@@ -304,7 +304,7 @@ namespace XRPC360
             {
                 // 4 | 64 is a Yes/No box with an information icon. It returns 6 for Yes and 7 for
                 // No. Any other result stores nothing, so the prompt returns next launch.
-                int returnValue = MessageBox((IntPtr)0, "Would you like for this utility to run automagically on PC startup?\n\nIf yes,\nApp registry hive will get created at: HKEY_CURRENT_USER\\Software\\Microsoft\\Windows\\CurrentVersion\\Run\nand it will use the current path for the autostart value.\n\nIf no, only an empty hive will be created under HKEY_CURRENT_USER\\Software\\Microsoft\\Windows\\CurrentVersion\\Run to save the setting.", "XRPC360 message", 4 | 64);
+                int returnValue = MessageBox(IntPtr.Zero, "Would you like for this utility to run automagically on PC startup?\n\nIf yes,\nApp registry hive will get created at: HKEY_CURRENT_USER\\Software\\Microsoft\\Windows\\CurrentVersion\\Run\nand it will use the current path for the autostart value.\n\nIf no, only an empty hive will be created under HKEY_CURRENT_USER\\Software\\Microsoft\\Windows\\CurrentVersion\\Run to save the setting.", "XRPC360 message", 4 | 64);
 
                 switch (returnValue)
                 {
